@@ -1,0 +1,10 @@
+namespace CommonLibrary
+{
+    /// <summary>
+    /// Database client type
+    /// </summary>
+    public enum DbClientType
+    {
+        SqlClient
+    }
+}
