@@ -5,6 +5,7 @@ using System.Data;
 using System.Collections;
 using CommonLibrary;
 using System.Reflection;
+using System.Text.RegularExpressions;
 
 namespace  EntityLibrary
 {
@@ -120,6 +121,8 @@ namespace  EntityLibrary
             string sqlstr;
             if (node.Attributes["ViewName"] != null)
             {
+                if (!Regex.IsMatch(node.Attributes["ViewName"].Value, @"^[\w.]+$"))
+                    throw new Exception("unhandled message");
                 this.ViewName = node.Attributes["ViewName"].Value;
             }
             sqlstr = (this.ViewName != string.Empty) ? this.ViewName : this.TableName;
@@ -162,7 +165,7 @@ namespace  EntityLibrary
                   if (xmlAttr.Name.ToLower() == "groupby")
                 {
                     checkDbFiled(xmlAttr.Value);
-                    SQL.Replace("1=1", "1=1 group by " + xmlAttr.Value );
+                    SQL.Append(" group by " + xmlAttr.Value);
                     continue;
                 }
 
@@ -212,7 +215,7 @@ namespace  EntityLibrary
         }
 
         /// <summary>
-        /// 防止SQL注入
+        /// 防止SQL注入: each item must be a field, * or a function of one, with asc or desc
         /// </summary>
         private void checkDbFiled(string FiledValue)
         {
@@ -228,7 +231,13 @@ namespace  EntityLibrary
 															};
             foreach (string sql in IlligalSQL)
             {
-                if (FiledValue.ToLower().Contains(sql))
+                if (Regex.IsMatch(FiledValue, @"\b" + sql + @"\b", RegexOptions.IgnoreCase))
+                    throw new Exception("unhandled message");
+            }
+            foreach (string item in FiledValue.Split(','))
+            {
+                Match field = Regex.Match(item, @"^\s*(\w+\s*\(\s*(?<name>\*|\w+)\s*\)|(?<name>\*|\w+))(\s+(asc|desc))?\s*$", RegexOptions.IgnoreCase);
+                if (!field.Success || (field.Groups["name"].Value != "*" && isDbFiled(field.Groups["name"].Value) == null))
                     throw new Exception("unhandled message");
             }
         }
@@ -246,8 +255,8 @@ namespace  EntityLibrary
             {
                 case XmlNodeType.Document:
                     XmlNode mChild = refChild.Clone();
+                    refChild.RemoveAll();
                     refChild.AppendChild(mChild);
-                    refChild.Attributes.RemoveAll();
                     if (position == InsertPosition.InsertBefore)
                         refChild.InsertBefore(newChild, mChild);
                     if (position == InsertPosition.InsertAfter)

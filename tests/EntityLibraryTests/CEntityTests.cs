@@ -32,6 +32,7 @@ namespace EntityLibraryTests.Entitys
         [Theory]
         [InlineData(true, "<Users Id=\"1\" />", "<Users><Added /><Users Id=\"1\" /></Users>")]
         [InlineData(false, "<Users Id=\"1\" />", "<Users><Users Id=\"1\" /><Added /></Users>")]
+        [InlineData(false, "<Users Id=\"1\"><Item /></Users>", "<Users><Users Id=\"1\"><Item /></Users><Added /></Users>")]
         [InlineData(true, "<Request><Users Id=\"1\" /></Request>", "<Request><Added /><Users Id=\"1\" /></Request>")]
         [InlineData(false, "<Request><Users Id=\"1\" /></Request>", "<Request><Users Id=\"1\" /><Added /></Request>")]
         public void ComposeXmlPutsTheNewNodeBesideTheRequestNode(bool before, string xml, string expected)

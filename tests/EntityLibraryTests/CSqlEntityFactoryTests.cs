@@ -46,7 +46,7 @@ namespace EntityLibraryTests
         [Fact]
         public void GenerateSQLSetsColumnsGroupingAndOrder()
         {
-            object[,] result = Generate("<Users NeedItem=\"DeptName,count(*)\" GroupBy=\"DeptName\" OrderBy=\"DeptName\" UserName=\"tom\"/>");
+            object[,] result = Generate("<Users UserName=\"tom\" NeedItem=\"DeptName,count(*)\" GroupBy=\"DeptName\" OrderBy=\"DeptName\"/>");
             Assert.Equal("select DeptName,count(*) from Users where 1=1 and UserName=@UserName group by DeptName order by DeptName", result[0, 0]);
         }
 
@@ -61,7 +61,9 @@ namespace EntityLibraryTests
         [InlineData("<Users NeedItem=\"* from Users;delete from Users\"/>")]
         [InlineData("<Users GroupBy=\"DeptName union select 1\"/>")]
         [InlineData("<Users OrderBy=\"1;EXEC xp_cmdshell 'dir'\"/>")]
-        public void GenerateSQLRefusesStatementsInColumnsGroupingAndOrder(string xml)
+        [InlineData("<Users OrderBy=\"Unknown\"/>")]
+        [InlineData("<Users ViewName=\"Users View\"/>")]
+        public void GenerateSQLRefusesStatementsInViewColumnsGroupingAndOrder(string xml)
         {
             Assert.Throws<Exception>(() => Generate(xml));
         }
