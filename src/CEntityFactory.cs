@@ -157,25 +157,25 @@ namespace  EntityLibrary
 
                 if (xmlAttr.Name.ToLower() == "needitem")
                 {
-                    checkDbFiled(xmlAttr.Value);
+                    checkDbField(xmlAttr.Value);
                     SQL.Replace("*", xmlAttr.Value);
                     continue;
                 }
 
                   if (xmlAttr.Name.ToLower() == "groupby")
                 {
-                    checkDbFiled(xmlAttr.Value);
+                    checkDbField(xmlAttr.Value);
                     SQL.Append(" group by " + xmlAttr.Value);
                     continue;
                 }
 
                 if (xmlAttr.Name.ToLower() == "orderby")
                 {
-                     checkDbFiled(xmlAttr.Value);
+                     checkDbField(xmlAttr.Value);
                     OrderBy = xmlAttr.Value;
                     continue;
                 }
-                sqlclause = isDbFiled(xmlAttr.Name);
+                sqlclause = isDbField(xmlAttr.Name);
                 if (sqlclause == null) continue;
                 _CFactory.InvokeMember("GenerateSQL", BindingFlags.InvokeMethod, null, this, new object[] { xmlAttr, (sqlclause as Object[])[1], this.DBparams, this.SQL });
             }
@@ -191,13 +191,13 @@ namespace  EntityLibrary
         /// <summary>
         /// 是否数据库字段
         /// </summary>
-        /// <param name="FiledName">字段名</param>
-        private object isDbFiled(string FiledName)
+        /// <param name="FieldName">字段名</param>
+        private object isDbField(string FieldName)
         {
             object result = null;
             for (int i = 0; i < _DataFields.GetLength(0); i++)
             {
-                if (_DataFields.GetValue(i, 0).ToString().ToLower() == FiledName.ToLower())
+                if (_DataFields.GetValue(i, 0).ToString().ToLower() == FieldName.ToLower())
                 {
                     result = new object[] { _DataFields.GetValue(i, 0), _DataFields.GetValue(i, 1) };
                     break;
@@ -205,7 +205,7 @@ namespace  EntityLibrary
             }
             for (int i = 0; i < _ViewFields.GetLength(0); i++)
             {
-                if (_ViewFields.GetValue(i, 0).ToString().ToLower() == FiledName.ToLower())
+                if (_ViewFields.GetValue(i, 0).ToString().ToLower() == FieldName.ToLower())
                 {
                     result = new object[] { _ViewFields.GetValue(i, 0), _ViewFields.GetValue(i, 1) };
                     break;
@@ -217,9 +217,9 @@ namespace  EntityLibrary
         /// <summary>
         /// 防止SQL注入: each item must be a field, * or a function of one, with asc or desc
         /// </summary>
-        private void checkDbFiled(string FiledValue)
+        private void checkDbField(string FieldValue)
         {
-            string[] IlligalSQL = {
+            string[] IllegalSQL = {
                                    "select",
                                    "update",
                                    "insert",
@@ -229,15 +229,15 @@ namespace  EntityLibrary
                                    "declare",
                                    "union"
 															};
-            foreach (string sql in IlligalSQL)
+            foreach (string sql in IllegalSQL)
             {
-                if (Regex.IsMatch(FiledValue, @"\b" + sql + @"\b", RegexOptions.IgnoreCase))
+                if (Regex.IsMatch(FieldValue, @"\b" + sql + @"\b", RegexOptions.IgnoreCase))
                     throw new Exception("unhandled message");
             }
-            foreach (string item in FiledValue.Split(','))
+            foreach (string item in FieldValue.Split(','))
             {
                 Match field = Regex.Match(item, @"^\s*(\w+\s*\(\s*(?<name>\*|\w+)\s*\)|(?<name>\*|\w+))(\s+(asc|desc))?\s*$", RegexOptions.IgnoreCase);
-                if (!field.Success || (field.Groups["name"].Value != "*" && isDbFiled(field.Groups["name"].Value) == null))
+                if (!field.Success || (field.Groups["name"].Value != "*" && isDbField(field.Groups["name"].Value) == null))
                     throw new Exception("unhandled message");
             }
         }
