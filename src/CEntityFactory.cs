@@ -117,16 +117,16 @@ namespace  EntityLibrary
         /// <returns>SQL语句</returns>
         public virtual object GenerateSQL(XmlNode node)
         {
-            object sqlclause;
-            string sqlstr;
+            object field;
+            string source;
             if (node.Attributes["ViewName"] != null)
             {
                 if (!Regex.IsMatch(node.Attributes["ViewName"].Value, @"^[\w.]+$"))
                     throw new Exception("unhandled message");
                 this.ViewName = node.Attributes["ViewName"].Value;
             }
-            sqlstr = (this.ViewName != string.Empty) ? this.ViewName : this.TableName;
-            this.SQL = new StringBuilder("select * from " + sqlstr + " where 1=1 ");
+            source = (this.ViewName != string.Empty) ? this.ViewName : this.TableName;
+            this.SQL = new StringBuilder("select * from " + source + " where 1=1 ");
             if (this.DBparams == null)
                 this.DBparams = new ArrayList();
             else
@@ -175,9 +175,9 @@ namespace  EntityLibrary
                     OrderBy = xmlAttr.Value;
                     continue;
                 }
-                sqlclause = isDbField(xmlAttr.Name);
-                if (sqlclause == null) continue;
-                _CFactory.InvokeMember("GenerateSQL", BindingFlags.InvokeMethod, null, this, new object[] { xmlAttr, (sqlclause as Object[])[1], this.DBparams, this.SQL });
+                field = isDbField(xmlAttr.Name);
+                if (field == null) continue;
+                _CFactory.InvokeMember("GenerateSQL", BindingFlags.InvokeMethod, null, this, new object[] { xmlAttr, (field as Object[])[1], this.DBparams, this.SQL });
             }
             // 生成分页
             _CFactory.InvokeMember("GeneratePage", BindingFlags.InvokeMethod, null, this, new object[] { _PageIndex, _PageSize, _LastPageSize, _OrderBy, KeyFields.GetValue(0, 0).ToString(), SQL });
@@ -185,7 +185,7 @@ namespace  EntityLibrary
             object[,] SQLArgObj = new object[1, 3];
             SQLArgObj[0, 0] = SQL.ToString();
             SQLArgObj[0, 1] = this.DBparams;
-            SQLArgObj[0, 2] = sqlstr;
+            SQLArgObj[0, 2] = source;
             return SQLArgObj;
         }
         /// <summary>
