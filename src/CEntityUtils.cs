@@ -1,5 +1,4 @@
 using System;
-using EntityLibrary;
 using System.Collections.Generic;
 
 namespace EntityLibrary
